@@ -1,0 +1,216 @@
+using System;
+using System.Threading.Tasks;
+using System.IO;
+
+using Azure.Storage.Blobs;
+using Azure.Storage.Blobs.Models;
+
+using log4net;
+using log4net.Appender;
+using System.Net.Http;
+using Newtonsoft.Json;
+
+using DalriNia.Models;
+using DalriNia.Helpers;
+
+using System.Net.Sockets;
+using System.Linq;
+using System.Net.NetworkInformation;
+
+namespace DalriNia.Models
+{
+    /// <summary>
+    /// Downloads firmware hex files from Azure blob storage into temp files and keeps the version
+    /// parsed from the blob name.
+    /// </summary>
+    public static class BlobStorageHelper
+    {
+        public static string FwVersion()
+        {
+            return fwVer;
+        }
+
+        static string logsContainerName = "trk-updater-logs";
+
+        static string containerSa1Name = "prod-fws";
+        static string containerSa2Name = "sa2fws";
+        static string fwUpdateSm2Json = "https://firmware-storage.example/sa2fws/sa2FwUpdater.json";
+
+        static string connectionString = "DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>;EndpointSuffix=core.windows.net";
+
+        /// <summary>
+        /// Cleared at the start of each DownloadSa2 call and set once the blob name is parsed,
+        /// before the download itself.
+        /// </summary>
+        static string fwVer = "";
+
+        /// <summary>
+        /// Returns the temp file path, or null on any failure. With no name given, the first entry
+        /// of the JSON list chooses the file. isSa1 chooses the container.
+        /// </summary>
+        public static async Task<string> DownloadSa2(string _filename = null, bool isSa1 = false)
+        {
+            fwVer = "";
+            string fileToReturn_;
+            string filename = _filename;
+
+            try
+            {
+
+                BlobServiceClient blobServiceClient = new BlobServiceClient(connectionString);
+
+                string containerStr = isSa1?containerSa1Name:containerSa2Name;
+
+                // Adds ".hex" unless the name already contains it, ignoring case. For example,
+                // "abc" becomes "abc.hex", while "ABC.HEX" is kept as it is.
+                if (!string.IsNullOrWhiteSpace(filename) && filename.ToLower().IndexOf(".hex") < 0)
+                {
+                    filename = filename + ".hex";
+                }
+
+                if (string.IsNullOrWhiteSpace(filename))
+                {
+                    HttpRequestsHelpers httpRequestsHelpers = new HttpRequestsHelpers();
+                    var fotaInfoModel_ = await httpRequestsHelpers.GetFotaFwsInfo(fwUpdateSm2Json);
+                    if (fotaInfoModel_ == null || fotaInfoModel_.Count <= 0)
+                    {
+                        return null;
+                    }
+
+                    // Example: "fws/abc_1.2.HEX" becomes "abc_1.2", then "abc_1.2.hex".
+                    filename = fotaInfoModel_[0].FwName.Split("/").Last().Replace(".HEX", "").Replace(".hex", "");
+                    filename += ".hex";
+                }
+
+                BlobClient blobClient = blobServiceClient.GetBlobContainerClient(containerStr).GetBlobClient(filename);
+                string blobName = blobClient.Name;
+                // Example: in "abc_1.2.hex", "_" is at 3 and the last "." is at 7, giving "1.2".
+                // Without "_" the last "-" is used instead. With neither, the whole name including
+                // the extension becomes the version.
+                var index = blobName.LastIndexOf("_");
+                var index2 = blobName.LastIndexOf(".");
+                if (index == -1)
+                {
+                    index = blobName.LastIndexOf("-");
+                }
+                if (index == -1)
+                {
+                    fwVer = blobName;
+                }
+                else
+                {
+                    fwVer = blobName.Substring(index + 1);
+                    if (index2 > index)
+                    {
+                        fwVer = blobName.Substring(index + 1, index2 - index - 1);
+                    }
+                }
+
+                // GetTempFileName creates an empty file for the download. Process_Exited deletes
+                // it after flashing.
+                string destinationFile = Path.GetTempFileName();
+                await blobClient.DownloadToAsync(destinationFile);
+                fileToReturn_ = destinationFile;
+
+            }
+            catch (Exception ex)
+            {
+                fileToReturn_ = null;
+            }
+
+            return fileToReturn_;
+
+        }
+
+        /// <summary>
+        /// SA1 variant. Uses the same download from the SA1 container.
+        /// </summary>
+        public static async Task<string> Download(string _filename = null)
+        {
+            string fileToReturn_;
+
+            try
+            {
+                fileToReturn_ = await DownloadSa2(_filename, true);
+            } catch (Exception ex)
+            {
+                fileToReturn_ = null;
+            }
+
+            return fileToReturn_;
+
+        }
+
+
+
+        public static async Task UploadLogFile(string userInfoText = null)
+        {
+        }
+
+        /// <summary>
+        /// Truncates every rolling file log, then writes a header with the user name, machine name,
+        /// OS and current directory. MinimalLock opens the file only while writing, which lets the
+        /// truncate open it.
+        /// </summary>
+        public static void EraseLogFile()
+        {
+
+            ILog log = log4net.LogManager.GetLogger(typeof(AppDelegate));
+            string logHeader;
+
+            try
+            {
+                foreach (log4net.Appender.IAppender appender in log4net.LogManager.GetRepository().GetAppenders())
+                {
+                    RollingFileAppender fileAppender = appender as RollingFileAppender;
+                    if (fileAppender != null)
+                    {
+                        fileAppender.ImmediateFlush = true;
+                        fileAppender.LockingModel = new FileAppender.MinimalLock();
+                        fileAppender.ActivateOptions();
+                        if (fileAppender != null && File.Exists(fileAppender.File))
+                        {
+                            string filename = fileAppender.File;
+                            fileAppender.File = filename;
+
+                            // Truncate file in write-mode, then set it back to normal.
+                            FileStream fs = null;
+                            try
+                            {
+                                fs = new FileStream(filename, FileMode.Truncate);
+                            }
+                            catch (Exception eLog)
+                            {
+                                log.Error("Could not clear the file log", eLog);
+                            }
+                            finally
+                            {
+                                if (fs != null)
+                                {
+                                    fs.Close();
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception eLog)
+            {
+                log.Error("Generic Exception: Could not clear the file log", eLog);
+            }
+
+
+            logHeader = $@"
+----- SYSTEM INFO -----
+username: {Environment.UserName}
+machine name: {Environment.MachineName}
+os version: {Environment.OSVersion}
+is 64 bit: {Environment.Is64BitOperatingSystem}
+current path: {Environment.CurrentDirectory}
+----- END SYSTEM INFO -----";
+
+            log.Info(logHeader);
+
+        }
+    }
+}
