@@ -76,7 +76,7 @@ namespace DalriNia
                     case "PrevIsVisible":
                         PrevButton.Hidden = !viewModel.PrevIsVisible;
                         break;
-                    case "ResetIsVisible":
+                    case "RestartIsVisible":
                         ResetButton.Hidden = !viewModel.RestartIsVisible;
                         break;
                     case "NextIsVisible":
