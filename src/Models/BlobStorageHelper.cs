@@ -34,9 +34,9 @@ namespace DalriNia.Models
 
         static string containerSa1Name = "prod-fws";
         static string containerSa2Name = "sa2fws";
-        static string fwUpdateSm2Json = "https://firmware-storage.example/sa2fws/sa2FwUpdater.json";
+        static string fwUpdateSm2Json = Environment.GetEnvironmentVariable("FW_UPDATE_JSON_URL") ?? "https://firmware-storage.example/sa2fws/sa2FwUpdater.json";
 
-        static string connectionString = "DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>;EndpointSuffix=core.windows.net";
+        static string connectionString = Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING") ?? "DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>;EndpointSuffix=core.windows.net";
 
         /// <summary>
         /// Cleared at the start of each DownloadSa2 call and set once the blob name is parsed,
@@ -143,8 +143,33 @@ namespace DalriNia.Models
 
 
 
+        /// <summary>
+        /// Uploads the log file that EraseLogFile empties, with the user's text first when given,
+        /// under a new blob name each time. Failures are swallowed.
+        /// </summary>
         public static async Task UploadLogFile(string userInfoText = null)
         {
+            try
+            {
+                RollingFileAppender fileAppender = log4net.LogManager.GetRepository().GetAppenders().OfType<RollingFileAppender>().First();
+                string logText;
+                using (var reader = new StreamReader(new FileStream(fileAppender.File, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                {
+                    logText = reader.ReadToEnd();
+                }
+                if (!string.IsNullOrWhiteSpace(userInfoText))
+                {
+                    logText = "user info: " + userInfoText + Environment.NewLine + logText;
+                }
+
+                BlobContainerClient containerClient = new BlobServiceClient(connectionString).GetBlobContainerClient(logsContainerName);
+                await containerClient.CreateIfNotExistsAsync();
+                string blobName = $"{Environment.MachineName}_{DateTime.UtcNow:yyyyMMdd-HHmmss}_{Guid.NewGuid():N}.log";
+                await containerClient.GetBlobClient(blobName).UploadAsync(new BinaryData(logText));
+            }
+            catch (Exception ex)
+            {
+            }
         }
 
         /// <summary>

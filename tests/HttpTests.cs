@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using DalriNia.Helpers;
+using DalriNia.Models;
+using Xunit;
+
+namespace DalriNia.Tests
+{
+    public class HttpTests
+    {
+        readonly HttpRequestsHelpers helpers = new HttpRequestsHelpers();
+
+        [Fact]
+        public async Task GetAndPostReachTheServer()
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)socket.LocalEndpoint).Port}/api/";
+            socket.Stop();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(url);
+                listener.Start();
+                var served = Task.Run(() =>
+                {
+                    for (int i = 0; i < 2; i++)
+                    {
+                        var context = listener.GetContext();
+                        string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        var writer = new StreamWriter(context.Response.OutputStream);
+                        writer.Write($"{context.Request.HttpMethod} {context.Request.ContentType} {body}");
+                        writer.Close();
+                    }
+                });
+
+                var get = await helpers.GetRequest(url);
+                Assert.Equal("GET  ", await get.Content.ReadAsStringAsync());
+                var post = await helpers.PostRequest(url, "{\"code\":1}");
+                Assert.Equal("POST application/json {\"code\":1}", await post.Content.ReadAsStringAsync());
+                await served;
+            }
+        }
+
+        [Fact]
+        public async Task ParseHttpResponseFollowsTheStatus()
+        {
+            var ok = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("[{\"fwName\":\"a/b_1.hex\",\"fwVersion\":\"1\"}]") };
+            Assert.Equal("a/b_1.hex", (await helpers.ParseHttpResponse<List<FotaInfoModel>>(ok))[0].FwName);
+
+            var badRequest = new HttpResponseMessage(HttpStatusCode.BadRequest) { Content = new StringContent("WRONGCODE") };
+            var error = await helpers.ParseHttpResponse<BaseApiResponseModel>(badRequest);
+            Assert.Equal(400, error.statusCode);
+            Assert.Equal("WRONGCODE", error.error);
+
+            var unauthorized = new HttpResponseMessage(HttpStatusCode.Unauthorized) { Content = new StringContent("{}") };
+            Assert.Null(await helpers.ParseHttpResponse<BaseApiResponseModel>(unauthorized));
+
+            var authInvalid = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("{\"error\":\"AuthInvalid\"}") };
+            Assert.Null(await helpers.ParseHttpResponse<List<FotaInfoModel>>(authInvalid));
+        }
+    }
+}
