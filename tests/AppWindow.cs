@@ -96,6 +96,24 @@ namespace DalriNia.Tests
             }
         }
 
+        /// <summary>
+        /// Waits until the log file satisfies the condition, and returns it.
+        /// </summary>
+        public string WaitForLog(Func<string, bool> condition, int seconds)
+        {
+            var deadline = DateTime.Now.AddSeconds(seconds);
+            while (true)
+            {
+                string log = File.ReadAllText(LogFile);
+                if (condition(log))
+                {
+                    return log;
+                }
+                Assert.True(DateTime.Now < deadline, "the log did not show what was awaited:\n" + log);
+                Thread.Sleep(200);
+            }
+        }
+
         public void Type(string line)
         {
             process.StandardInput.WriteLine(line);

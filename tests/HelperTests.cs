@@ -1,16 +1,18 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using DalriNia.Helpers;
 using DalriNia.Models;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace DalriNia.Tests
 {
-    public class HttpTests
+    public class HelperTests
     {
         readonly HttpRequestsHelpers helpers = new HttpRequestsHelpers();
 
@@ -61,6 +63,24 @@ namespace DalriNia.Tests
 
             var authInvalid = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("{\"error\":\"AuthInvalid\"}") };
             Assert.Null(await helpers.ParseHttpResponse<List<FotaInfoModel>>(authInvalid));
+        }
+
+        [Fact]
+        public void FlatTheTreePutsEachParentBeforeItsChildren()
+        {
+            string json = @"{""SPUSBDataType"":[{""_name"":""USB 3.1 Bus"",""_items"":[
+                {""_name"":""Hub"",""location_id"":""0x14100000 / 1"",""_items"":[
+                    {""_name"":""SA1 Bootloader"",""product_id"":""0x004e"",""vendor_id"":""0x2a03"",""location_id"":""0x14110000 / 2""}]},
+                {""_name"":""Keyboard"",""location_id"":""0x14200000 / 3""}]}]}";
+            var profile = JsonConvert.DeserializeObject<MacOsSystemProfiler>(json);
+
+            var flat = new WalkTheTreeHelper().FlatTheTree(profile.SpusbDataType[0].Items);
+
+            Assert.Equal(new[] { "Hub", "SA1 Bootloader", "Keyboard" }, flat.Select(item => item.Name));
+            Assert.Equal("0x004e", flat[1].ProductId);
+            Assert.All(flat, item => Assert.Null(item.Items));
+            Assert.Single(profile.SpusbDataType[0].Items[0].Items);
+            Assert.Empty(new WalkTheTreeHelper().FlatTheTree(null));
         }
     }
 }
