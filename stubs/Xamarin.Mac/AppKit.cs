@@ -11,16 +11,7 @@ namespace CoreGraphics
     {
         public CGRect(double x, double y, double width, double height)
         {
-            X = x;
-            Y = y;
-            Width = width;
-            Height = height;
         }
-
-        public double X { get; }
-        public double Y { get; }
-        public double Width { get; }
-        public double Height { get; }
     }
 }
 
@@ -32,11 +23,9 @@ namespace AppKit
 
     public class NSColor : NSObject
     {
-        public double Red, Green, Blue, Alpha;
-
         public static NSColor FromRgba(double red, double green, double blue, double alpha)
         {
-            return new NSColor { Red = red, Green = green, Blue = blue, Alpha = alpha };
+            return new NSColor();
         }
     }
 
