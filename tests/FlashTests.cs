@@ -10,7 +10,6 @@ namespace DalriNia.Tests
     [Collection("Program")]
     public class FlashTests
     {
-        const string Step1 = "Connect the USB cable to the PC only (DO NOT CONNECT THE NORRIBEX)";
         readonly Storage storage;
 
         public FlashTests(Storage storage)
@@ -68,7 +67,7 @@ namespace DalriNia.Tests
                         System.Threading.Thread.Sleep(200);
                     }
                     app.Type("Restart");
-                    Assert.Contains(Step1, app.WaitFor("[Next]"));
+                    Assert.Contains(WizardTests.Step1, app.WaitFor("[Next]"));
                 }
             }
         }
@@ -83,7 +82,7 @@ namespace DalriNia.Tests
                 {
                     app.WaitFor("Unable to get updated firware file", 30);
                     app.Type("OK");
-                    Assert.Contains(Step1, app.WaitFor("[Next]"));
+                    Assert.Contains(WizardTests.Step1, app.WaitFor("[Next]"));
                 }
             }
         }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using DalriNia.Helpers;
 using DalriNia.Models;
@@ -19,10 +18,7 @@ namespace DalriNia.Tests
         [Fact]
         public async Task GetAndPostReachTheServer()
         {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            string url = $"http://127.0.0.1:{((IPEndPoint)socket.LocalEndpoint).Port}/api/";
-            socket.Stop();
+            string url = $"http://127.0.0.1:{Storage.FreePort()}/api/";
             using (var listener = new HttpListener())
             {
                 listener.Prefixes.Add(url);

@@ -20,10 +20,7 @@ namespace DalriNia.Tests
 
         public Storage()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             azurite = Process.Start(new ProcessStartInfo(Path.Combine(AppWindow.RepoRoot, "stubs/node_modules/.bin/azurite-blob"),
                 $"--blobHost 127.0.0.1 --blobPort {port} --location {data} --skipApiVersionCheck --disableTelemetry --silent")
             { UseShellExecute = false });
@@ -53,6 +50,15 @@ namespace DalriNia.Tests
         public static string Sample(string container, string file)
         {
             return Path.Combine(AppWindow.RepoRoot, "stubs/firmware", container, file);
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         static bool Listening(int port)

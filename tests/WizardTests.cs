@@ -6,7 +6,7 @@ namespace DalriNia.Tests
     [Collection("Program")]
     public class WizardTests
     {
-        const string Step1 = "Connect the USB cable to the PC only (DO NOT CONNECT THE NORRIBEX)";
+        internal const string Step1 = "Connect the USB cable to the PC only (DO NOT CONNECT THE NORRIBEX)";
         const string Step2 = "Connect the USB cable to the Norribex now";
 
         [Fact]
