@@ -19,8 +19,12 @@ namespace DalriNia.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             });
-            Assert.Contains("plugged in", process.StandardOutput.ReadLine());
+            string plugged = process.StandardOutput.ReadLine();
+            Assert.Contains("plugged in at ", plugged);
+            Port = plugged.Substring(plugged.IndexOf("/dev/"));
         }
+
+        public string Port { get; }
 
         public void Dispose()
         {

@@ -17,6 +17,8 @@ namespace DalriNia.Tests
             this.storage = storage;
         }
 
+        const string BrokenHex = ":10000000FFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFF01\n:00000001FF\n";
+
         static void StartUpdate(AppWindow app, string code)
         {
             app.WaitFor("[Next]");
@@ -47,7 +49,7 @@ namespace DalriNia.Tests
         public void FailedFlashIsRetriedThenTheErrorStepSendsTheLogAndRestarts()
         {
             storage.Container("prod-fws").GetBlobClient("broken_0.0.1.hex")
-                .Upload(BinaryData.FromString(":10000000FFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFF01\n:00000001FF\n"), true);
+                .Upload(BinaryData.FromString(BrokenHex), true);
             using (var app = new AppWindow())
             {
                 StartUpdate(app, "broken_0.0.1");
@@ -78,8 +80,34 @@ namespace DalriNia.Tests
             using (var app = new AppWindow())
             {
                 StartUpdate(app, "nosuchcode");
+                using (new Board("SA2"))
+                {
+                    app.WaitFor("Unable to get updated firware file", 30);
+                    app.Type("OK");
+                    Assert.Contains(WizardTests.Step1, app.WaitFor("[Next]"));
+                }
+                // The next run, with an SA1 board, takes the SA1 firmware.
+                app.Type("sa1_1.4.2");
+                app.Type("Next");
                 using (new Board("SA1"))
                 {
+                    Assert.Contains("Now your device is updated to the version 1.4.2!", app.WaitFor("image: 4_resize", 60));
+                }
+            }
+        }
+
+        [Fact]
+        public void RetryWhoseDownloadFailsAlertsAndGoesBackToStepOne()
+        {
+            var blob = storage.Container("prod-fws").GetBlobClient("vanishing_0.0.1.hex");
+            blob.Upload(BinaryData.FromString(BrokenHex), true);
+            using (var app = new AppWindow())
+            {
+                StartUpdate(app, "vanishing_0.0.1");
+                using (new Board("SA1"))
+                {
+                    app.WaitForLog(log => log.Contains("checksum mismatch"), 30);
+                    blob.Delete();
                     app.WaitFor("Unable to get updated firware file", 30);
                     app.Type("OK");
                     Assert.Contains(WizardTests.Step1, app.WaitFor("[Next]"));
@@ -98,9 +126,12 @@ namespace DalriNia.Tests
                 try
                 {
                     Assert.DoesNotContain("Update in progress...", app.Rest(3000));
-                    using (new Board("SA1"))
+                    using (var board = new Board("SA1"))
                     {
                         app.WaitFor("Update in progress...");
+                        var listed = Regex.Matches(File.ReadAllText(app.LogFile), "Arduino Bootloader ports: (.*)").Cast<Match>()
+                            .Select(m => m.Groups[1].Value.Trim()).Where(ports => ports != "");
+                        Assert.All(listed, ports => Assert.Equal(board.Port, ports));
                     }
                 }
                 finally

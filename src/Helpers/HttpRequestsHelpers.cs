@@ -125,8 +125,15 @@ namespace DalriNia.Helpers
                     errorResponse.error = error;
                 }
                 // The JSON round trip reshapes the error model into T, so T only receives the
-                // statusCode and error fields when it has members with those names.
-                return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Newtonsoft.Json.JsonConvert.SerializeObject(errorResponse));
+                // statusCode and error fields when it has members with those names. A T that an
+                // object cannot fill, such as a list, gives null.
+                try
+                {
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Newtonsoft.Json.JsonConvert.SerializeObject(errorResponse));
+                }
+                catch (Exception)
+                {
+                }
             }
             return result;
         }

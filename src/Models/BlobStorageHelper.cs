@@ -53,6 +53,7 @@ namespace DalriNia.Models
             fwVer = "";
             string fileToReturn_;
             string filename = _filename;
+            string destinationFile = null;
 
             try
             {
@@ -107,8 +108,8 @@ namespace DalriNia.Models
                 }
 
                 // GetTempFileName creates an empty file for the download. Process_Exited deletes
-                // it after flashing.
-                string destinationFile = Path.GetTempFileName();
+                // it after flashing, and the catch below when the download fails.
+                destinationFile = Path.GetTempFileName();
                 await blobClient.DownloadToAsync(destinationFile);
                 fileToReturn_ = destinationFile;
 
@@ -116,6 +117,10 @@ namespace DalriNia.Models
             catch (Exception ex)
             {
                 fileToReturn_ = null;
+                if (destinationFile != null)
+                {
+                    File.Delete(destinationFile);
+                }
             }
 
             return fileToReturn_;

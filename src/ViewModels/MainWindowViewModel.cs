@@ -380,7 +380,9 @@ namespace DalriNia.ViewModels
                     {
                         string shortPortName = port.Substring(0, port.Length - (locId[1].Length + 1));
 
-                        if (port.Contains(shortPortName))
+                        // The port is the device's when its short name ends with the location
+                        // ID without its zeros, as "/dev/cu.usbmodem142" does for "14200000".
+                        if (shortPortName.EndsWith(locId[0].Split(':')[1].Trim('0')))
                         {
                             Sa1Ports.Add(port);
                         }
@@ -402,7 +404,9 @@ namespace DalriNia.ViewModels
                     {
                         string shortPortName = port.Substring(0, port.Length - (locId[1].Length + 1));
 
-                        if (port.Contains(shortPortName))
+                        // The port is the device's when its short name ends with the location
+                        // ID without its zeros, as "/dev/cu.usbmodem142" does for "14200000".
+                        if (shortPortName.EndsWith(locId[0].Split(':')[1].Trim('0')))
                         {
                             Sa2Ports.Add(port);
                         }
@@ -418,10 +422,8 @@ namespace DalriNia.ViewModels
                 // SA1 ports are listed before SA2 ports, so the loop below selects an SA1 port
                 // first when both are present.
                 PortNames.AddRange(Sa2Ports);
-                if (Sa2Ports != null && Sa2Ports.Count > 0)
-                {
-                    LastHwIsSa2 = true;
-                }
+                // Set again on every detection, so it names the hardware of the port selected below.
+                LastHwIsSa2 = Sa1Ports.Count == 0 && Sa2Ports != null && Sa2Ports.Count > 0;
 
                 allPorts = "";
                 foreach (var port in PortNames)
@@ -554,11 +556,15 @@ namespace DalriNia.ViewModels
             {
                 DebugConsoleWriteLine("Unable to get updated firware file - CodeValue: " + CodeValue, true);
 
-                NSAlert alert = new NSAlert();
-                alert.MessageText = LanguageStringResources.Error;
-                alert.InformativeText = LanguageStringResources.FileErrorDesc;
-                alert.RunModal();
-                alert.Dispose();
+                // A retry gets here on a worker thread, and AppKit takes alerts on the main thread only.
+                this.alert.InvokeOnMainThread(() =>
+                {
+                    NSAlert alert = new NSAlert();
+                    alert.MessageText = LanguageStringResources.Error;
+                    alert.InformativeText = LanguageStringResources.FileErrorDesc;
+                    alert.RunModal();
+                    alert.Dispose();
+                });
 
                 wizardSM = WizardSM.DisconnectUSB;
                 ProcessStateMachine();
@@ -569,6 +575,7 @@ namespace DalriNia.ViewModels
             // avrdude sits in the bundle's Resources folder. The working directory is set to that
             // folder so that "./avrdude.conf" resolves.
             string executablePath = System.AppDomain.CurrentDomain.BaseDirectory + "../Resources/avrdude/avrdude";
+            process?.Dispose();
             process = new Process();
             ProcessStartInfo processStartInfo = new ProcessStartInfo();
             

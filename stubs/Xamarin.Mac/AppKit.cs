@@ -164,15 +164,14 @@ namespace AppKit
 
         /// <summary>
         /// Prints the alert, then reads input lines until one names a button; any other line is
-        /// typed into the accessory field. Returns First plus the clicked button's index.
+        /// typed into the accessory field. Returns First plus the clicked button's index. Off the
+        /// main thread it throws, as AppKit's thread check does.
         /// </summary>
         public nint RunModal()
         {
             if (!MainLoop.OnMainThread)
             {
-                nint answer = 0;
-                InvokeOnMainThread(() => answer = RunModal());
-                return answer;
+                throw new InvalidOperationException("AppKit Consistency error: NSAlert.RunModal called off the UI thread.");
             }
             var titles = buttons.Count > 0 ? buttons : new List<string> { "OK" };
             var field = AccessoryView as NSTextField;
