@@ -72,14 +72,14 @@ namespace DalriNia.Models
                 if (string.IsNullOrWhiteSpace(filename))
                 {
                     HttpRequestsHelpers httpRequestsHelpers = new HttpRequestsHelpers();
-                    var fotaInfoModel_ = await httpRequestsHelpers.GetFotaFwsInfo(fwUpdateSm2Json);
-                    if (fotaInfoModel_ == null || fotaInfoModel_.Count <= 0)
+                    var fotaInfoModels = await httpRequestsHelpers.GetFotaFwsInfo(fwUpdateSm2Json);
+                    if (fotaInfoModels == null || fotaInfoModels.Count <= 0)
                     {
                         return null;
                     }
 
                     // Example: "fws/abc_1.2.HEX" becomes "abc_1.2", then "abc_1.2.hex".
-                    filename = fotaInfoModel_[0].FwName.Split("/").Last().Replace(".HEX", "").Replace(".hex", "");
+                    filename = fotaInfoModels[0].FwName.Split("/").Last().Replace(".HEX", "").Replace(".hex", "");
                     filename += ".hex";
                 }
 
@@ -88,22 +88,22 @@ namespace DalriNia.Models
                 // Example: in "abc_1.2.hex", "_" is at 3 and the last "." is at 7, giving "1.2".
                 // Without "_" the last "-" is used instead. With neither, the whole name including
                 // the extension becomes the version.
-                var index = blobName.LastIndexOf("_");
-                var index2 = blobName.LastIndexOf(".");
-                if (index == -1)
+                var separatorIndex = blobName.LastIndexOf("_");
+                var extensionIndex = blobName.LastIndexOf(".");
+                if (separatorIndex == -1)
                 {
-                    index = blobName.LastIndexOf("-");
+                    separatorIndex = blobName.LastIndexOf("-");
                 }
-                if (index == -1)
+                if (separatorIndex == -1)
                 {
                     fwVer = blobName;
                 }
                 else
                 {
-                    fwVer = blobName.Substring(index + 1);
-                    if (index2 > index)
+                    fwVer = blobName.Substring(separatorIndex + 1);
+                    if (extensionIndex > separatorIndex)
                     {
-                        fwVer = blobName.Substring(index + 1, index2 - index - 1);
+                        fwVer = blobName.Substring(separatorIndex + 1, extensionIndex - separatorIndex - 1);
                     }
                 }
 

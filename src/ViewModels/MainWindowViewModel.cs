@@ -473,16 +473,16 @@ namespace DalriNia.ViewModels
                 var ShellResults = await RunProcessAsTask.ProcessEx.RunAsync("system_profiler", "SPUSBDataType");
                 var StandardOutput = new List<string>();
 
-                foreach (var sd in ShellResults.StandardOutput)
+                foreach (var line in ShellResults.StandardOutput)
                 {
                     try
                     {
                         // Lower-casing and removing spaces turns "Product ID: 0xABCD" into
                         // "productid:0xabcd", so a whole line can be matched by equality.
-                        var ss = sd.ToLowerInvariant().Replace(" ", "");
-                        if (!string.IsNullOrWhiteSpace(ss))
+                        var compactLine = line.ToLowerInvariant().Replace(" ", "");
+                        if (!string.IsNullOrWhiteSpace(compactLine))
                         {
-                            StandardOutput.Add(ss);
+                            StandardOutput.Add(compactLine);
                         }
                     }
                     catch (Exception)
@@ -502,12 +502,12 @@ namespace DalriNia.ViewModels
                     var locStr = "locationid:0x";
                     // Takes the first location line at or after the product line, which is
                     // expected to belong to the same device entry.
-                    var networkLocId = sub.FirstOrDefault(s => s.Contains(locStr));
-                    if (!string.IsNullOrWhiteSpace(networkLocId))
+                    var locationLine = sub.FirstOrDefault(s => s.Contains(locStr));
+                    if (!string.IsNullOrWhiteSpace(locationLine))
                     {
                         var spusb = new SpusbDataTypeItem();
                         spusb.Items = null;
-                        spusb.LocationId = networkLocId.Split("\n")[0];
+                        spusb.LocationId = locationLine.Split("\n")[0];
                         spusb.ProductId = "0x" + PID;
                         spusb.VendorId = "0x" + VID;
                         // This name is set for both hardware types.
