@@ -48,11 +48,10 @@ namespace DalriNia.Models
         /// Returns the temp file path, or null on any failure. With no name given, the first entry
         /// of the JSON list chooses the file. isSa1 chooses the container.
         /// </summary>
-        public static async Task<string> DownloadSa2(string _filename = null, bool isSa1 = false)
+        public static async Task<string> DownloadSa2(string filename = null, bool isSa1 = false)
         {
             fwVer = "";
             string fileToReturn_;
-            string filename = _filename;
             string destinationFile = null;
 
             try
@@ -130,13 +129,13 @@ namespace DalriNia.Models
         /// <summary>
         /// SA1 variant. Uses the same download from the SA1 container.
         /// </summary>
-        public static async Task<string> Download(string _filename = null)
+        public static async Task<string> Download(string filename = null)
         {
             string fileToReturn_;
 
             try
             {
-                fileToReturn_ = await DownloadSa2(_filename, true);
+                fileToReturn_ = await DownloadSa2(filename, true);
             } catch (Exception ex)
             {
                 fileToReturn_ = null;

@@ -450,7 +450,7 @@ namespace DalriNia.ViewModels
             }
 
             // Starts if something not finished yet
-            Task task = ProcessSmAfterDelay();
+            _ = ProcessSmAfterDelay();
         }
 
         private async Task ProcessSmAfterDelay()
@@ -498,7 +498,7 @@ namespace DalriNia.ViewModels
                 {
                     var idx = StandardOutput.IndexOf(searchPid);
                     var count = StandardOutput.Count - idx;
-                    var sub = new List<string>(StandardOutput.GetRange(idx, count));
+                    var sub = StandardOutput.GetRange(idx, count);
                     var locStr = "locationid:0x";
                     // Takes the first location line at or after the product line, which is
                     // expected to belong to the same device entry.
